@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Windows.Forms;
+using NETCFOpenFileDialog;
 using NETCFOpenFileDialog.Dialogs;
 namespace DalvoRa
 {
@@ -96,7 +97,15 @@ namespace DalvoRa
 
                 if (AllowThumbnails && (ext.ToLower()==".jpg" || ext.ToLower()==".gif" || ext.ToLower() == ".bmp" || ext.ToLower()==".png"))
                 {
-
+                    // Each thumbnail is appended with AddIcon at its own new position.
+                    using (Image picture = Image.FromFile(path))
+                    using (Bitmap bmp = new Bitmap(picture, ImageList.ImageSize))
+                    {
+                        IntPtr icoptr = BMPtoIcon.CreateIcon(bmp);
+                        AddIcon(Icon.FromHandle(icoptr));
+                        DestroyIcon(icoptr);
+                    }
+                    return ImageList.Images.Count - 1;
                 }
                 else
                 {
@@ -127,9 +136,6 @@ namespace DalvoRa
                 }
 
 
-                // The lookup relies on the map holding the shell index. In the thumbnail branch
-                // index stays 0, so this works only if shell index 0 was cached earlier, otherwise
-                // it throws KeyNotFoundException.
                 return shellIndexToOurIndex[index];
 
             }

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using Microsoft.Win32;
+using NETCFOpenFileDialog.Dialogs;
 namespace NETCFOpenFileDialog
 {
     #region Open File dialog class

@@ -103,6 +103,8 @@ namespace NETCFOpenFileDialog
             // entry has no Content Type value.
             if (regKey != null && regKey.GetValue("Content Type") != null)
                 mimeType = regKey.GetValue("Content Type").ToString();
+            if (regKey != null)
+                regKey.Close();
             return mimeType;
         }
         //file name must be full path

@@ -91,7 +91,7 @@ namespace DalvoRa
             get
             {
                 SHFILEINFO shfileinfo = new SHFILEINFO();
-                IntPtr hSuccess = System.IntPtr.Zero;
+                IntPtr hImageList = System.IntPtr.Zero;
                 int index = 0;
                 string ext = System.IO.Path.GetExtension(path);
 
@@ -110,9 +110,9 @@ namespace DalvoRa
                 else
                 {
                     if (Size == IconSize.LargeIcon)
-                        hSuccess = SHGetFileInfo(path, 0, ref shfileinfo, (uint)Marshal.SizeOf(shfileinfo), SHGFI_SYSICONINDEX | SHGFI_LARGEICON);
+                        hImageList = SHGetFileInfo(path, 0, ref shfileinfo, (uint)Marshal.SizeOf(shfileinfo), SHGFI_SYSICONINDEX | SHGFI_LARGEICON);
                     else
-                        hSuccess = SHGetFileInfo(path, 0, ref shfileinfo, (uint)Marshal.SizeOf(shfileinfo), SHGFI_SYSICONINDEX | SHGFI_SMALLICON);
+                        hImageList = SHGetFileInfo(path, 0, ref shfileinfo, (uint)Marshal.SizeOf(shfileinfo), SHGFI_SYSICONINDEX | SHGFI_SMALLICON);
 
                     // Each shell icon index is copied into our list once. Later files of the same
                     // type reuse the stored position.
@@ -120,7 +120,7 @@ namespace DalvoRa
                     {
                         // With SHGFI_SYSICONINDEX, SHGetFileInfo returns the system image list
                         // handle rather than a status, so that handle is passed here.
-                        IntPtr icoptr = ImageList_GetIcon(hSuccess, shfileinfo.iIcon, ILD_NORMAL);
+                        IntPtr icoptr = ImageList_GetIcon(hImageList, shfileinfo.iIcon, ILD_NORMAL);
                         Icon ico = Icon.FromHandle(icoptr);
                         // The new entry's position equals the count before the add. For example,
                         // with 3 images cached the icon lands at position 3.

@@ -92,7 +92,6 @@ namespace DalvoRa
             {
                 SHFILEINFO shfileinfo = new SHFILEINFO();
                 IntPtr hImageList = System.IntPtr.Zero;
-                int index = 0;
                 string ext = System.IO.Path.GetExtension(path);
 
                 if (AllowThumbnails && (ext.ToLower()==".jpg" || ext.ToLower()==".gif" || ext.ToLower() == ".bmp" || ext.ToLower()==".png"))
@@ -131,13 +130,8 @@ namespace DalvoRa
                         DestroyIcon(icoptr);
                     }
 
-
-                    index = shfileinfo.iIcon;
+                    return shellIndexToOurIndex[shfileinfo.iIcon];
                 }
-
-
-                return shellIndexToOurIndex[index];
-
             }
         }
         private IconSize Size;

@@ -38,9 +38,9 @@ namespace DalvoRa
             public IntPtr hIcon;
             public int iIcon;
             public uint dwAttributes;
-            [MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 260)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string szDisplayName;
-            [MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 80)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
             public string szTypeName;
         };
 
@@ -91,8 +91,8 @@ namespace DalvoRa
             get
             {
                 SHFILEINFO shfileinfo = new SHFILEINFO();
-                IntPtr hImageList = System.IntPtr.Zero;
-                string ext = System.IO.Path.GetExtension(path);
+                IntPtr hImageList = IntPtr.Zero;
+                string ext = Path.GetExtension(path);
 
                 if (AllowThumbnails && (ext.ToLower()==".jpg" || ext.ToLower()==".gif" || ext.ToLower() == ".bmp" || ext.ToLower()==".png"))
                 {

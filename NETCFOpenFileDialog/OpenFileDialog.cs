@@ -97,8 +97,8 @@ namespace NETCFOpenFileDialog
             string mimeType = "application/unknown";
             // GetExtension returns an empty string for a name with no extension, so the lookup
             // then opens an empty subkey name.
-            string ext = System.IO.Path.GetExtension(fileName).ToLower();
-            Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
+            string ext = Path.GetExtension(fileName).ToLower();
+            RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(ext);
             // Falls back to "application/unknown" when the extension has no class entry or that
             // entry has no Content Type value.
             if (regKey != null && regKey.GetValue("Content Type") != null)

@@ -25,8 +25,8 @@ namespace DalvoRa
 
         private const uint SHGFI_SYSICONINDEX = 0x00004000;
         private const uint SHGFI_SMALLICON = 0x00000001;
-        private const uint SHGFI_LARGEICON = 0x000000000;
-        private const uint ILD_NORMAL = 0x000000000;
+        private const uint SHGFI_LARGEICON = 0x00000000;
+        private const uint ILD_NORMAL = 0x00000000;
         private const int SM_CXICON = 11;
         private const int SM_CYICON = 12;
         private const int SM_CXSMICON = 49;
